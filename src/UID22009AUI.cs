@@ -304,8 +304,7 @@ namespace Ixlelin.UserPanel
 			oWindow.DbName = this.DbName;
 			oWindow.AddPanels(objWebPanels);
 			// The checks run in order: timeout first, then an invalid request, then access rights.
-			// Only the first failing check shows its message. A failed access check does not set
-			// cAUTH_CODE.
+			// Only the first failing check shows its message.
 			if(this.ZZLOGON_ID.Equals(""))
 			{
 				cAUTH_CODE = 1;
@@ -639,6 +638,7 @@ namespace Ixlelin.UserPanel
 			}
 			else
 			{
+				cAUTH_CODE = 1;
 				oWindow.MessageBox(oZZCaptions.Caption(this.UID_CODE,"lbl_AccessRight"));
 			}
 			oWindow.OnInit(objHttpContext);

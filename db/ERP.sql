@@ -1,0 +1,51 @@
+CREATE TABLE ZUPRGDTM (UID_CODE TEXT, ORDINAL INTEGER, ACTIVE_BIT INTEGER, TABLE_NAME TEXT, COLUMN_NAME TEXT, COLUMN_TP_CODE TEXT,
+	COLUMN_CLASS_CODE TEXT, COLUMN_NULLABLE INTEGER, LABEL_ID TEXT, OPT_CODE TEXT, RELY_DEFAULT TEXT, RELY_VIEW TEXT, DATA_VIEWER TEXT,
+	BASE_TABLE_NAME TEXT, BASE_COLUMN_NAME TEXT, STAGEU_STATUS TEXT, LINE_REVEAL INTEGER, NEW_LINE INTEGER, COLS_SPAN INTEGER,
+	ROWS_SPAN INTEGER, COLUMN_HEIGHT INTEGER);
+CREATE TABLE ZUCOLUTM (TABLE_NAME TEXT, COLUMN_NAME TEXT, COLUMN_TP_CODE TEXT, DECIMAL_POINT INTEGER);
+CREATE TABLE ZTCLASSM (COLUMN_CLASS_CODE TEXT, DECIMAL_POINT INTEGER);
+CREATE TABLE ZULIVEM (LIVE_BLOCK TEXT, LOGON_ID TEXT, LOGON_LANG TEXT, IP_ADDRESS TEXT);
+CREATE TABLE ZUDOCSM (UID_CODE TEXT, LOGON_ID TEXT, RIGHT_CODE TEXT);
+CREATE TABLE ZUCAPTM (UID_CODE TEXT, LABEL_ID TEXT, LOGON_LANG TEXT, CAPTION TEXT);
+CREATE TABLE ZUTABSM (UID_CODE TEXT, ORDINAL INTEGER, LABEL_ID TEXT);
+CREATE TABLE ZUBTNSM (BTNS_CODE TEXT, ODTP_STATUS_CODE TEXT, ORDINAL INTEGER, EVENT_CODE TEXT, LABEL_ID TEXT);
+CREATE TABLE ZUOPTNM (OPT_CODE TEXT, ORDINAL INTEGER, OPT_VALUE TEXT, OPT_TEXT TEXT);
+CREATE TABLE ZUMSGSM (MESSAGE_ID TEXT, MESSAGE_TEXT TEXT);
+CREATE TABLE ZZCACHEM (LOGON_CACHE TEXT, UID_CODE TEXT, LOGON_ID TEXT, IP_ADDRESS TEXT, CONTEXT TEXT);
+CREATE TABLE WORHDTM (WO_NO TEXT, WO_DATE TEXT, PLANT_CODE TEXT, ITEM_NO TEXT, WO_QTY REAL, CLOSED_BIT INTEGER);
+CREATE TABLE WORDTLM (WO_NO TEXT, SEQ_NO INTEGER, ITEM_NO TEXT, REQ_QTY REAL);
+
+INSERT INTO ZUPRGDTM VALUES
+	('UID22009A', 1, 1, 'WORHDTM', 'PLANT_CODE', 'varchar', '', 0, 'lbl_PLANT_CODE', 'PLANT', '', '', '', '', '', '', 0, 1, 1, 1, 1),
+	('UID22009A', 2, 1, 'WORHDTM', 'WO_NO', 'varchar', '', 1, 'lbl_WO_NO', '', '', '', '', '', '', '', 0, 0, 1, 1, 1),
+	('UID22009A', 3, 1, 'WORHDTM', 'WO_DATE', 'datetime', '', 1, 'lbl_WO_DATE', '', '', '', '', '', '', '', 0, 1, 1, 1, 1),
+	('UID22009A', 4, 1, 'WORHDTM', 'ITEM_NO', 'varchar', '', 1, 'lbl_ITEM_NO', '', 'ITEM', '', 'ITEM', 'WORHDTM', 'ITEM_NO', '', 0, 1, 1, 1, 1),
+	('UID22009A', 5, 1, 'WORDTLM', 'ITEM_NO', 'varchar', '', 1, 'lbl_MTL_ITEM_NO', '', '', 'ITEM', '', '', '', '', 0, 0, 1, 1, 1),
+	('UID22009A', 6, 1, 'WORHDTM', 'WO_QTY', 'decimal', 'QTY', 1, 'lbl_WO_QTY', '', '', '', '', '', '', '', 0, 1, 1, 1, 1),
+	('UID22009A', 7, 1, 'WORHDTM', 'CLOSED_BIT', 'boolean', '', 1, 'lbl_CLOSED_BIT', '', '', '', '', '', '', '', 0, 0, 1, 1, 1);
+INSERT INTO ZUCOLUTM VALUES ('WORHDTM', 'PLANT_CODE', 'varchar', 0), ('WORHDTM', 'WO_NO', 'varchar', 0), ('WORHDTM', 'WO_DATE', 'datetime', 0),
+	('WORHDTM', 'ITEM_NO', 'varchar', 0), ('WORDTLM', 'ITEM_NO', 'varchar', 0), ('WORHDTM', 'WO_QTY', 'decimal', 0), ('WORHDTM', 'CLOSED_BIT', 'boolean', 0);
+INSERT INTO ZTCLASSM VALUES ('QTY', 2);
+INSERT INTO ZUBTNSM VALUES ('QUERY', 'QRY', 1, 'SEARCH', 'lbl_Search'), ('QUERY', 'QRY', 2, 'CANCEL', 'lbl_Cancel'),
+	('QUERY', 'PRN', 1, 'SEARCH', 'lbl_Search'), ('QUERY', 'PRN', 2, 'PREVIEW', 'lbl_Preview'), ('QUERY', 'PRN', 3, 'CANCEL', 'lbl_Cancel');
+INSERT INTO ZUTABSM VALUES ('UID22009A', 1, 'lbl_Tab');
+INSERT INTO ZUOPTNM VALUES ('PLANT', 1, 'P1', 'Plant 1'), ('PLANT', 2, 'P2', 'Plant 2');
+INSERT INTO ZUCAPTM VALUES
+	('UID22009A', 'lbl_Tab', '', 'Work order materials'), ('UID22009A', 'lbl_Search', '', 'Search'), ('UID22009A', 'lbl_Preview', '', 'Preview'),
+	('UID22009A', 'lbl_Cancel', '', 'Cancel'), ('UID22009A', 'lbl_Export_Xls', '', 'Export Xls'), ('UID22009A', 'lbl_XUID_CODE', '', 'Screen'),
+	('UID22009A', 'lbl_PLANT_CODE', '', 'Plant'), ('UID22009A', 'lbl_WO_NO', '', 'Work order'), ('UID22009A', 'lbl_WO_DATE', '', 'Date'),
+	('UID22009A', 'lbl_ITEM_NO', '', 'Product'), ('UID22009A', 'lbl_MTL_ITEM_NO', '', 'Material'), ('UID22009A', 'lbl_WO_QTY', '', 'Quantity'),
+	('UID22009A', 'lbl_CLOSED_BIT', '', 'Closed'),
+	('UID22009A', 'lbl_SessionTimeOut', '', 'Your session has timed out. Please sign in again.'),
+	('UID22009A', 'lbl_InValidLogin', '', 'This session was not signed in from this address.'),
+	('UID22009A', 'lbl_AccessRight', '', 'You have no right to open this screen.'),
+	('QID22009A', 'WO_NO', '', 'Work order'), ('QID22009A', 'WO_DATE', '', 'Date'), ('QID22009A', 'PLANT_CODE', '', 'Plant'),
+	('QID22009A', 'ITEM_NO', '', 'Product'), ('QID22009A', 'WO_QTY', '', 'Quantity'), ('QID22009A', 'SEQ_NO', '', 'Line'),
+	('QID22009A', 'MTL_ITEM_NO', '', 'Material'), ('QID22009A', 'REQ_QTY', '', 'Required quantity');
+INSERT INTO ZULIVEM VALUES ('DEMO', 'ADMIN', 'en', '127.0.0.1'), ('GUEST', 'GUEST', 'en', '127.0.0.1'), ('AWAY', 'ADMIN', 'en', '192.0.2.9');
+INSERT INTO ZUDOCSM VALUES ('UID22009A', 'ADMIN', 'ACCESS');
+INSERT INTO WORHDTM VALUES ('WO-0001', '2026-11-02', 'P1', 'FG-100', 50, 0), ('WO-0002', '2026-11-15', 'P1', 'FG-200', 20, 1),
+	('WO-0003', '2026-12-01', 'P2', 'FG-100', 10, 0);
+WITH RECURSIVE N(I) AS (SELECT 1 UNION ALL SELECT I + 1 FROM N WHERE I < 21)
+	INSERT INTO WORDTLM SELECT 'WO-0001', I, printf('RM-%03d', I), I * 2 FROM N;
+INSERT INTO WORDTLM VALUES ('WO-0002', 1, 'RM-101', 4), ('WO-0002', 2, 'RM-102', 6), ('WO-0003', 1, 'RM-001', 10);
