@@ -191,7 +191,7 @@ namespace Ixlelin.UserPanel
 				sPARAM["BTN_ATVT_CODE"] = "javascript";
 				sPARAM["STAGEU_STATUS"] = "";
 				sPARAM["STATUS_CODE"] = "";
-				sPARAM["XEVENT_CODE"] = "window.open('../UPl/PrintableDocument.ashx?Txt_LOGON_CACHE=" + objXDataCache.LOGON_CACHE + "&Txt_UID_CODE=" + this.UID_CODE + "&l=" + this.LOGON_LANG + "&d=NIX&lnk_DefaultPrintableDocument=xls');";
+				sPARAM["XEVENT_CODE"] = "window.open('../UPl/PrintableDocument.ashx?Txt_LOGON_CACHE=" + objXDataCache.LOGON_CACHE + "&Txt_UID_CODE=" + this.UID_CODE + "&l=" + this.LOGON_LANG + "&d=" + this.DbName + "&lnk_DefaultPrintableDocument=xls');";
 				sPARAM["MESSAGE_ID"] = "";
 				sPARAM["STAGE_CODE"] = "";
 				sPARAM["BTN_HK_CODE"] = "";

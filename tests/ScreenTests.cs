@@ -1,4 +1,3 @@
-using System.Collections.Specialized;
 using System.Net;
 using System.Text.RegularExpressions;
 using Mono.Data.Sqlite;
@@ -13,22 +12,21 @@ public class ScreenTests
 		return new WebClient().DownloadString(sUrl);
 	}
 
-	static string Post(string sUrl,params string[] sValues)
+	static string Post(string sUrl,string sForm)
 	{
-		NameValueCollection objValues = new NameValueCollection();
-		for(int i = 0;i < sValues.Length;i += 2)
-		{
-			objValues[sValues[i]] = sValues[i + 1];
-		}
-		return new WebClient().Encoding.GetString(new WebClient().UploadValues(sUrl,objValues));
+		WebClient objClient = new WebClient();
+		objClient.Headers[HttpRequestHeader.ContentType] = "application/x-www-form-urlencoded";
+		return objClient.UploadString(sUrl,sForm);
 	}
 
-	static long CacheRows()
+	static object Scalar(string sSQL,string sId)
 	{
 		using(SqliteConnection objConnection = new SqliteConnection("Data Source=../../web/App_Data/ERP.db"))
 		{
 			objConnection.Open();
-			return (long)new SqliteCommand("SELECT COUNT(*) FROM ZZCACHEM",objConnection).ExecuteScalar();
+			SqliteCommand objCommand = new SqliteCommand(sSQL,objConnection);
+			objCommand.Parameters.AddWithValue("@ID",sId);
+			return objCommand.ExecuteScalar();
 		}
 	}
 
@@ -69,10 +67,58 @@ public class ScreenTests
 			Assert.Contains(sCases[i,1],sPage);
 			Assert.DoesNotContain("Txt_LOGON_CACHE",sPage);
 		}
-		long lRows = CacheRows();
-		string sSearch = Post(SCREEN + "GUEST","ZZEventStatus","SEARCH","Txt_WORHDTM_PLANT_CODE","P1");
+		object objRows = Scalar("SELECT COUNT(*) FROM ZZCACHEM","");
+		string sSearch = Post(SCREEN + "GUEST","ZZEventStatus=SEARCH&Txt_WORHDTM_PLANT_CODE=P1");
 		Assert.Contains("no right to open",sSearch);
 		Assert.DoesNotContain("<table id=\"QID22009A\"",sSearch);
-		Assert.Equal(lRows,CacheRows());
+		Assert.Equal(objRows,Scalar("SELECT COUNT(*) FROM ZZCACHEM",""));
+	}
+
+	static int Rows(string sPage)
+	{
+		return Regex.Matches(sPage,"<tr><td>WO-").Count;
+	}
+
+	static string CacheId(string sPage)
+	{
+		return Regex.Match(sPage,"name=\"Txt_LOGON_CACHE\" id=\"Txt_LOGON_CACHE\" value=\"(\\w+)\"").Groups[1].Value;
+	}
+
+	[Fact]
+	public void SearchPagesAndCachesTheResults()
+	{
+		string sPage = Post(SCREEN + "DEMO","ZZEventStatus=SEARCH&Txt_WORHDTM_PLANT_CODE=P1");
+		Assert.Equal(20,Rows(sPage));
+		InOrder(sPage,"<table id=\"QID22009A\"><tr><th>Work order</th>","<th>Required quantity</th>","ZZPage('QID22009A',2)");
+		string sCacheId = CacheId(sPage);
+		Assert.Contains("id=\"btn_UID22009A\" value=\"Export Xls\" onclick=\"window.open('../UPl/PrintableDocument.ashx?Txt_LOGON_CACHE=" + sCacheId + "&amp;Txt_UID_CODE=UID22009A&amp;l=en&amp;d=ERP&amp;",sPage);
+		Assert.Equal("ADMIN",Scalar("SELECT LOGON_ID FROM ZZCACHEM WHERE LOGON_CACHE = @ID",sCacheId));
+		sPage = Post(SCREEN + "DEMO","ZZEventStatus=SEARCH&Txt_WORHDTM_PLANT_CODE=P1&QID22009A_PAGE=2");
+		Assert.Equal(3,Rows(sPage));
+		Assert.NotEqual(sCacheId,CacheId(sPage));
+	}
+
+	[Fact]
+	public void FiltersNarrowTheSearch()
+	{
+		string[,] sCases = {{"2","Txt_WORHDTM_WO_NO=WO-0002"},{"3","Txt_WORHDTM_WO_DATE_TO=2026-12-01&Txt_WORHDTM_WO_DATE_FM=2026-11-15"},
+			{"2","Txt_WORHDTM_CLOSED_BIT=1"},{"2","Txt_WORHDTM_WO_QTY=20"},{"1","Txt_WORDTLM_ITEM_NO=RM-002"},
+			{"1","Txt_WORHDTM_PLANT_CODE=P2&Txt_WORHDTM_WO_NO="},{"0","Txt_WORHDTM_WO_NO=O'1"}};
+		for(int i = 0;i < sCases.GetLength(0);i++)
+		{
+			string sPage = Post(SCREEN + "DEMO","ZZEventStatus=SEARCH&" + sCases[i,1]);
+			Assert.Equal(int.Parse(sCases[i,0]),Rows(sPage));
+			string[] sLast = sCases[i,1].Substring(sCases[i,1].LastIndexOf('&') + 1).Split('=');
+			Assert.Contains("name=\"" + sLast[0] + "\" id=\"" + sLast[0] + "\" value=\"" + sLast[1] + "\"",sPage);
+		}
+	}
+
+	[Fact]
+	public void CancelShowsTheFormWithoutResults()
+	{
+		string sPage = Post(SCREEN + "DEMO","ZZEventStatus=CANCEL&Txt_WORHDTM_PLANT_CODE=P1");
+		Assert.Contains("name=\"Txt_WORHDTM_WO_NO\"",sPage);
+		Assert.Equal(0,Rows(sPage));
+		Assert.Contains("name=\"ZZVIEW_STATUS_CODE\" value=\"CANCEL\"",sPage);
 	}
 }
