@@ -1,11 +1,15 @@
+using System;
+using System.IO;
 using System.Net;
+using System.Web;
 using System.Text.RegularExpressions;
 using Mono.Data.Sqlite;
 using Xunit;
 
 public class ScreenTests
 {
-	const string SCREEN = "http://127.0.0.1:8080/UPl/UID22009A.aspx?ZZLiveBlock=";
+	const string PAGES = "http://127.0.0.1:8080/UPl/";
+	const string SCREEN = PAGES + "UID22009A.aspx?ZZLiveBlock=";
 
 	static string Get(string sUrl)
 	{
@@ -120,5 +124,41 @@ public class ScreenTests
 		Assert.Contains("name=\"Txt_WORHDTM_WO_NO\"",sPage);
 		Assert.Equal(0,Rows(sPage));
 		Assert.Contains("name=\"ZZVIEW_STATUS_CODE\" value=\"CANCEL\"",sPage);
+	}
+
+	[Fact]
+	public void PreviewHandsTheDocumentToTheViewerScript()
+	{
+		string sPage = Post(SCREEN + "DEMO","ZZEventStatus=PREVIEW&Txt_WORHDTM_PLANT_CODE=P1");
+		Assert.Equal(20,Rows(sPage));
+		string sFile = Regex.Match(sPage,"<script>llViewer\\('','UID22009A','([^']+)'\\);</script>").Groups[1].Value;
+		Assert.StartsWith(Path.GetFullPath("../../web/Temp/"),HttpUtility.UrlDecode(sFile));
+		string sDocument = Get(PAGES + "PrintableDocument.ashx?Txt_UID_CODE=UID22009A&Txt_FileURL=" + sFile);
+		Assert.Contains("<title>Work order materials</title>",sDocument);
+		Assert.Equal(23,Rows(sDocument));
+	}
+
+	[Fact]
+	public void ViewerPageFramesTheDocument()
+	{
+		string sPage = Post(SCREEN + "DEMO&lnk_FILE_Viewer=Y","ZZEventStatus=PREVIEW&Txt_WORHDTM_PLANT_CODE=P1");
+		Assert.DoesNotContain("ZZEvent(",sPage);
+		string sFrame = HttpUtility.HtmlDecode(Regex.Match(sPage,"<iframe src=\"(PrintableDocument.ashx[^\"]+Txt_FileURL=[^\"]+)\"").Groups[1].Value);
+		Assert.Equal(23,Rows(Get(PAGES + sFrame)));
+	}
+
+	[Fact]
+	public void ExportSendsTheCachedResultsAndRefusesOthers()
+	{
+		string sPage = Post(SCREEN + "DEMO","ZZEventStatus=SEARCH&Txt_WORHDTM_PLANT_CODE=P2");
+		string sLink = HttpUtility.HtmlDecode(Regex.Match(sPage,"window.open\\('../UPl/([^']+)'").Groups[1].Value);
+		WebClient objClient = new WebClient();
+		string sFile = objClient.DownloadString(PAGES + sLink);
+		Assert.Equal("application/vnd.ms-excel",objClient.ResponseHeaders["Content-Type"]);
+		Assert.Equal("attachment; filename=UID22009A.xls",objClient.ResponseHeaders["Content-Disposition"]);
+		Assert.Equal(1,Rows(sFile));
+		Assert.Contains("<td>WO-0003</td>",sFile);
+		Assert.Throws<WebException>(() => Get(PAGES + sLink.Replace(CacheId(sPage),"0")));
+		Assert.Throws<WebException>(() => Get(PAGES + "PrintableDocument.ashx?Txt_FileURL=" + Uri.EscapeDataString(Path.GetFullPath("../../web/Temp") + "/../web.config")));
 	}
 }
