@@ -573,7 +573,7 @@ namespace Ixlelin.UserPanel
 					}
 					else
 					{
-						WebTextBox objTEXTBOX = new WebTextBox();
+						WebTextBox objTEXTBOX = cacheKey=="WORHDTM_ITEM_NO" ? objWORHDTM_ITEM_NO : cacheKey=="WORHDTM_WO_NO" ? objWORHDTM_WO_NO : cacheKey=="WORDTLM_ITEM_NO" ? objWORDTLM_ITEM_NO : new WebTextBox();
 						objTEXTBOX.Name = "Txt_"+ cacheKey;
 						objTEXTBOX.Length = 40;
 						objTEXTBOX.Height = iColumnHeight;

@@ -161,4 +161,34 @@ public class ScreenTests
 		Assert.Throws<WebException>(() => Get(PAGES + sLink.Replace(CacheId(sPage),"0")));
 		Assert.Throws<WebException>(() => Get(PAGES + "PrintableDocument.ashx?Txt_FileURL=" + Uri.EscapeDataString(Path.GetFullPath("../../web/Temp") + "/../web.config")));
 	}
+
+	[Fact]
+	public void LinksPrefillTheirFields()
+	{
+		string sPage = Get(SCREEN + "DEMO&lnk_WORHDTM_WO_NO=WO-0003&lnk_WORDTLM_ITEM_NO=RM-001");
+		Assert.Contains("id=\"Txt_WORHDTM_WO_NO\" value=\"WO-0003\"",sPage);
+		Assert.Contains("id=\"Txt_WORDTLM_ITEM_NO\" value=\"RM-001\"",sPage);
+		Assert.Contains("id=\"Txt_WORHDTM_WO_NO\" value=\"WO-0002\"",Post(SCREEN + "DEMO&lnk_WORHDTM_WO_NO=","Txt_WORHDTM_WO_NO=WO-0002"));
+	}
+
+	[Fact]
+	public void LookupListsDistinctValuesAndRefusesOtherFields()
+	{
+		string sLookup = PAGES + "Browser.ashx?Txt_FIELD=Txt_WORHDTM_ITEM_NO&ACTIVE_FIELD=WORHDTM.ITEM_NO";
+		string sList = Get(sLookup + "&Txt_Value=FG");
+		Assert.Equal(2,Regex.Matches(sList,"ZZPick").Count);
+		InOrder(sList,"ZZPick('Txt_WORHDTM_ITEM_NO','FG-100')","ZZPick('Txt_WORHDTM_ITEM_NO','FG-200')");
+		Assert.Equal(1,Regex.Matches(Get(sLookup + "&Txt_Value=FG-2"),"ZZPick").Count);
+		Assert.Throws<WebException>(() => Get(sLookup + ";DROP&Txt_Value=FG"));
+	}
+
+	[Fact]
+	public void PhoneToolbarHasNoPreview()
+	{
+		WebClient objClient = new WebClient();
+		objClient.Headers[HttpRequestHeader.UserAgent] = "Mozilla/5.0 (Linux; Android 14) Mobile Safari/537.36";
+		string sPage = objClient.DownloadString(SCREEN + "DEMO");
+		InOrder(sPage,"value=\"Search\"","value=\"Cancel\"");
+		Assert.DoesNotContain("value=\"Preview\"",sPage);
+	}
 }
