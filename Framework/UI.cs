@@ -39,7 +39,7 @@ namespace Ixlelin.Framework.UI
 			{
 				objWriter.Write("</tr><tr>");
 			}
-			objWriter.Write("<td>" + Enc(Caption) + (Compulsory==true ? "*" : "") + "</td><td colspan=\"" + COLSPAN + "\" rowspan=\"" + ROWSPAN + "\">" + Field() + "</td>");
+			objWriter.Write("<td>" + Enc(Caption) + (Compulsory==true ? "*" : "") + "</td><td colspan=\"" + Math.Max(1,COLSPAN) + "\" rowspan=\"" + Math.Max(1,ROWSPAN) + "\">" + Field() + "</td>");
 		}
 	}
 
