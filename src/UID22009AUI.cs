@@ -1,6 +1,7 @@
 using System;
 using System.Web;
 using System.Collections.Generic;
+using System.Collections.Concurrent;
 using Dot.StreamObject;
 using Ixlelin.Framework;
 using Ixlelin.Framework.UI;
@@ -242,6 +243,7 @@ namespace Ixlelin.UserPanel
 			}
 			catch(StreamException cex)
 			{
+				oWindow.MessageBox(cex.Message);
 				ZZTrace.Error(ZFILE_NAME,"<HR>MessageInfo=["+cex.Message+"]"
 					+"<HR>Source=["+cex.Source+"]"
 					+"<HR>StackTrace=["+cex.StackTrace+"]"
@@ -249,6 +251,7 @@ namespace Ixlelin.UserPanel
 			}
 			catch (Exception cex)
 			{
+				oWindow.MessageBox(cex.Message);
 				ZZTrace.Error(ZFILE_NAME,"<HR>MessageInfo=["+cex.Message+"]"
 					+"<HR>Source=["+cex.Source+"]"
 					+"<HR>StackTrace=["+cex.StackTrace+"]"
@@ -612,6 +615,7 @@ namespace Ixlelin.UserPanel
 					}
 					qryRows.MoveNext();
 				}
+				qryRows.Close();
 				
 				objWORHDTM_XUID_CODE.Name = "Txt_WORHDTM_XUID_CODE";
 				objWORHDTM_XUID_CODE.Caption = oZZCaptions.Caption(this.UID_CODE,"lbl_XUID_CODE");
@@ -735,6 +739,6 @@ namespace Ixlelin.UserPanel
 		/// domain. Once an entry is added here it is never removed or refreshed, so changes to
 		/// ZUCOLUTM only show after the application restarts.
 		/// </summary>
-		private static Dictionary<string,VContexts> oData = new Dictionary<string,VContexts>();
+		private static ConcurrentDictionary<string,VContexts> oData = new ConcurrentDictionary<string,VContexts>();
 	}
 }
