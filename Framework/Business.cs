@@ -218,9 +218,4 @@ namespace Ixlelin.Framework.Business
 			return sMessage;
 		}
 	}
-
-	public class ZZUSRDefine
-	{
-		public string ZZLiveBlock = "";
-	}
 }

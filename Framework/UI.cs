@@ -115,10 +115,6 @@ namespace Ixlelin.Framework.UI
 		}
 	}
 
-	public class WebTR
-	{
-	}
-
 	public class XForm
 	{
 		public string ZZLiveBlock = "", UID_CODE = "", LOGON_LANG = "";

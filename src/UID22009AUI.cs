@@ -79,12 +79,7 @@ namespace Ixlelin.UserPanel
 
 			if(File.Exists(sLayoutPath)==true)
 			{
-				StringBuilder sb = new StringBuilder();
-				if(File.Exists(sLayoutPath)==true)
-				{
-					sb = ZZGeneral.ReadStream(sLayoutPath);
-				}
-
+				StringBuilder sb = ZZGeneral.ReadStream(sLayoutPath);
 				VContexts objVContexts = new VContexts(sb.ToString());
 				string sDefaultPrintableDocument = objVContexts.getValue("DefaultPrintableDocument");
 				string sExtensions = "";
@@ -210,7 +205,6 @@ namespace Ixlelin.UserPanel
 		/// </summary>
 		public override void OnCancel()
 		{
-			string sLOGON_CACHE = objWebHideBox.Text;
 			this.ZZVIEW_STATUS_CODE = this.ZZEventStatus;
 		}
 
@@ -361,12 +355,7 @@ namespace Ixlelin.UserPanel
 				oXForm.Trans = this.Trans;
 				oXForm.UID_CODE = this.UID_CODE;
 				oXForm.LOGON_LANG = this.LOGON_LANG;
-				
-				ZZUSRDefine objCODEBAR = new ZZUSRDefine();
-				objCODEBAR.ZZLiveBlock = this.ZZLiveBlock;
-				
 
-				WebTR tr = new WebTR();
 				XOption objXOption = new XOption();
 				objXOption.ZZLiveBlock = objXStatus["ZZLiveBlock"];
 				objXOption.UID_CODE = this.UID_CODE;
@@ -435,15 +424,14 @@ namespace Ixlelin.UserPanel
 					string ZZCacheKey = this.DbName + "_COLUMN_" + cacheKey;
 					if(oData.ContainsKey(ZZCacheKey))
 					{
-						VContexts objItemData=(VContexts)oData[ZZCacheKey];
+						VContexts objItemData=oData[ZZCacheKey];
 						sColumnTpCode = objItemData.getValue("COLUMN_TP_CODE"); 
 						iDecimalPoint = objItemData.getInteger("DECIMAL_POINT");
 					}
 					else
 					{
-						QueryRows rs1 = new QueryRows(this.Trans);
+						QueryRows rs = new QueryRows(this.Trans);
 						VContexts objItemData=new VContexts(); 
-						QueryRows rs = rs1; 
 						rs.CommandText = "SELECT COLUMN_TP_CODE,DECIMAL_POINT FROM ZUCOLUTM WHERE TABLE_NAME = '"+ sTableName.Replace("'","''") +"' AND COLUMN_NAME='"+sColumnName.Replace("'","''")+"'";
 						rs.Open(); 
 						if(!rs.EOF) 
