@@ -69,20 +69,20 @@ namespace Ixlelin.UserPanel
 			objXDataCache.DbName = this.DbName;
 			objXDataCache.Write();
 			objWebCells.LOGON_CACHE = objXDataCache.LOGON_CACHE;
-			string sLayoutPath = this.APP_PATH + "cfg\\PrintableDocument.xml";
+			string sConfigPath = this.APP_PATH + "cfg\\PrintableDocument.xml";
 			// The .xml settings file is preferred. The .config file is read only when the .xml one
 			// is missing.
-			if(File.Exists(sLayoutPath)==false)
+			if(File.Exists(sConfigPath)==false)
 			{
-				sLayoutPath = this.APP_PATH + "cfg\\PrintableDocument.config";
+				sConfigPath = this.APP_PATH + "cfg\\PrintableDocument.config";
 			}
 
-			if(File.Exists(sLayoutPath)==true)
+			if(File.Exists(sConfigPath)==true)
 			{
-				StringBuilder sb = ZZGeneral.ReadStream(sLayoutPath);
+				StringBuilder sb = ZZGeneral.ReadStream(sConfigPath);
 				VContexts objVContexts = new VContexts(sb.ToString());
 				string sDefaultPrintableDocument = objVContexts.getValue("DefaultPrintableDocument");
-				string sExtensions = "";
+				string sAdapterPath = "";
 				// When no default printable document is configured, the "ll" entry is used.
 				if(string.IsNullOrEmpty(sDefaultPrintableDocument))
 				{
@@ -92,14 +92,14 @@ namespace Ixlelin.UserPanel
 
 				// The adapter name is used both as the DLL file name and as the type name created
 				// from it. Both must match for CreateInstance to return an object.
-				sExtensions = this.APP_PATH + "System\\Extensions\\" + sClassAdapter + ".dll";
-				if(File.Exists(sExtensions)==true)
+				sAdapterPath = this.APP_PATH + "System\\Extensions\\" + sClassAdapter + ".dll";
+				if(File.Exists(sAdapterPath)==true)
 				{
-					Assembly objAssembly = Util.ReadAssembly(sExtensions);
+					Assembly objAssembly = Util.ReadAssembly(sAdapterPath);
 					Ixlelin.Framework.PrintableDocument objPrintableDocument = (Ixlelin.Framework.PrintableDocument)objAssembly.CreateInstance(sClassAdapter);
 					
-					string lPath = this.APP_PATH + "Layouts\\Default\\UID22009A.lst";
-					if(File.Exists(lPath)==true)
+					string sLayoutPath = this.APP_PATH + "Layouts\\Default\\UID22009A.lst";
+					if(File.Exists(sLayoutPath)==true)
 					{
 						objWebCells.Wxf_LLViewer = true;
 					}
@@ -108,7 +108,7 @@ namespace Ixlelin.UserPanel
 					objPrintableDocument.UID_CODE = "UID22009A";
 					objPrintableDocument.APP_PATH = this.APP_PATH;
 					objPrintableDocument.Trans = this.Trans;
-					objPrintableDocument.Template = lPath;
+					objPrintableDocument.Template = sLayoutPath;
 					objPrintableDocument.WXFLite = objUID22009ABB.WXFLite;
 					objPrintableDocument.Execute();
 					ZZFILE_Url = objPrintableDocument.FileUrl;
@@ -405,7 +405,7 @@ namespace Ixlelin.UserPanel
 					string sOptCode = qryRows.getValue("OPT_CODE");
 					// The flag is inverted on purpose: a column that is not nullable becomes a
 					// compulsory field.
-					bool bCOLUMN_NULLABLE = !qryRows.getBoolean("COLUMN_NULLABLE");
+					bool bCOMPULSORY = !qryRows.getBoolean("COLUMN_NULLABLE");
 					bool bLINE_REVEAL = qryRows.getBoolean("LINE_REVEAL");
 					bool bNEW_LINE = qryRows.getBoolean("NEW_LINE");
 
@@ -422,9 +422,9 @@ namespace Ixlelin.UserPanel
 					// that two databases sharing the static cache never read each other's column
 					// types.
 					string ZZCacheKey = this.DbName + "_COLUMN_" + cacheKey;
-					if(oData.ContainsKey(ZZCacheKey))
+					if(oColumnCache.ContainsKey(ZZCacheKey))
 					{
-						VContexts objItemData=oData[ZZCacheKey];
+						VContexts objItemData=oColumnCache[ZZCacheKey];
 						sColumnTpCode = objItemData.getValue("COLUMN_TP_CODE"); 
 						iDecimalPoint = objItemData.getInteger("DECIMAL_POINT");
 					}
@@ -445,7 +445,7 @@ namespace Ixlelin.UserPanel
 							objItemData["DECIMAL_POINT"] = 0; 
 						}
 						rs.Close();
-						oData[ZZCacheKey]=objItemData;
+						oColumnCache[ZZCacheKey]=objItemData;
 						sColumnTpCode = objItemData.getValue("COLUMN_TP_CODE"); 
 						iDecimalPoint = objItemData.getInteger("DECIMAL_POINT");
 					}
@@ -472,7 +472,7 @@ namespace Ixlelin.UserPanel
 						objTEXTBOX.Height = iColumnHeight;
 						objTEXTBOX.Decimal_Point = iDecimalPoint;
 						objTEXTBOX.STATUS_CODE = sStageUStatus;
-						objTEXTBOX.Compulsory = bCOLUMN_NULLABLE;
+						objTEXTBOX.Compulsory = bCOMPULSORY;
 						objTEXTBOX.Caption = oZZCaptions.Caption(this.UID_CODE,sLABEL_ID);
 						objTEXTBOX.COLSPAN =  iCOLS_SPAN;
 						objTEXTBOX.ROWSPAN =  iROWS_SPAN;
@@ -492,7 +492,7 @@ namespace Ixlelin.UserPanel
 							objTEXTBOX.Height = iColumnHeight;
 							objTEXTBOX.Decimal_Point = iDecimalPoint;
 							objTEXTBOX.STATUS_CODE = sStageUStatus;
-							objTEXTBOX.Compulsory = bCOLUMN_NULLABLE;
+							objTEXTBOX.Compulsory = bCOMPULSORY;
 							objTEXTBOX.Caption = oZZCaptions.Caption(this.UID_CODE,sLABEL_ID);
 							objTEXTBOX.COLSPAN =  iCOLS_SPAN;
 							objTEXTBOX.ROWSPAN =  iROWS_SPAN;
@@ -512,7 +512,7 @@ namespace Ixlelin.UserPanel
 						objDigitBox.Height = iColumnHeight;
 						objDigitBox.Decimal_Point = iDecimalPoint;
 						objDigitBox.STATUS_CODE = sStageUStatus;
-						objDigitBox.Compulsory = bCOLUMN_NULLABLE;
+						objDigitBox.Compulsory = bCOMPULSORY;
 						objDigitBox.Caption = oZZCaptions.Caption(this.UID_CODE,sLABEL_ID);
 						objDigitBox.COLSPAN =  iCOLS_SPAN;
 						objDigitBox.ROWSPAN =  iROWS_SPAN;
@@ -529,7 +529,7 @@ namespace Ixlelin.UserPanel
 						objChkBox.Length = 8;
 						objChkBox.Height = iColumnHeight;
 						objChkBox.STATUS_CODE = sStageUStatus;
-						objChkBox.Compulsory = bCOLUMN_NULLABLE;
+						objChkBox.Compulsory = bCOMPULSORY;
 						objChkBox.Caption = oZZCaptions.Caption(this.UID_CODE,sLABEL_ID);
 						objChkBox.COLSPAN =  iCOLS_SPAN;
 						objChkBox.ROWSPAN =  iROWS_SPAN;
@@ -547,7 +547,7 @@ namespace Ixlelin.UserPanel
 						objOption.Height = iColumnHeight;
 						objOption.Decimal_Point = iDecimalPoint;
 						objOption.STATUS_CODE = sStageUStatus;
-						objOption.Compulsory = bCOLUMN_NULLABLE;
+						objOption.Compulsory = bCOMPULSORY;
 						objOption.Caption = oZZCaptions.Caption(this.UID_CODE,sLABEL_ID);
 						objOption.COLSPAN =  4;
 						objOption.ROWSPAN =  iROWS_SPAN;
@@ -570,7 +570,7 @@ namespace Ixlelin.UserPanel
 						objTEXTBOX.Height = iColumnHeight;
 						objTEXTBOX.Decimal_Point = iDecimalPoint;
 						objTEXTBOX.STATUS_CODE = sStageUStatus;
-						objTEXTBOX.Compulsory = bCOLUMN_NULLABLE;
+						objTEXTBOX.Compulsory = bCOMPULSORY;
 						objTEXTBOX.Caption = oZZCaptions.Caption(this.UID_CODE,sLABEL_ID);
 						objTEXTBOX.COLSPAN =  4;
 						objTEXTBOX.ROWSPAN =  iROWS_SPAN;
@@ -727,6 +727,6 @@ namespace Ixlelin.UserPanel
 		/// domain. Once an entry is added here it is never removed or refreshed, so changes to
 		/// ZUCOLUTM only show after the application restarts.
 		/// </summary>
-		private static ConcurrentDictionary<string,VContexts> oData = new ConcurrentDictionary<string,VContexts>();
+		private static ConcurrentDictionary<string,VContexts> oColumnCache = new ConcurrentDictionary<string,VContexts>();
 	}
 }
